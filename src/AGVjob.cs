@@ -49,7 +49,7 @@ namespace AlbeRo
         {
             //实例化MqttClient
 
-            string host = $"192.168.2.51";
+            string host = AppSettings.Configuration["MqttHost"];
             // This local client hides the mqttClient field, so the field stays null and every call
             // below uses this connection.
             MqttClient mqttClient = new MqttClient(new MqttConnectionOptions()
