@@ -59,14 +59,15 @@ namespace AlbeRo
                 KeepAlivePeriod = TimeSpan.FromSeconds(100),
                 CleanSession = true,  //清除会话
             });  //连接服务器
-            // The publishes below run whether the connect succeeded or not, because both branches
-            // of this check are empty.
+            // A failed connect is logged and nothing is published.
             OperateResult connect = mqttClient.ConnectServer();
             if (connect.IsSuccess)
             {
             }
             else
             {
+                WriteLog.GetLog("MQTT连接失败").Write(host, "MQTT连接失败");
+                return;
             }
             // The thread sleeps 2 seconds before each station is checked, so one call blocks for
             // about 4 seconds plus broker time.
@@ -141,26 +142,29 @@ namespace AlbeRo
                 string json1 = JsonConvert.SerializeObject(load1);
                 var publish1 = mqttClient.PublishMessage(new MqttApplicationMessage() { Topic = "/cmd/get/2", QualityOfServiceLevel = MqttQualityOfServiceLevel.AtMostOnce, Payload = Encoding.UTF8.GetBytes(json1), Retain = false });
             }
+            mqttClient.ConnectClose();
         }
         public void Main()
         {
             var GetMateriel = _taskService.GetTasks();
+            if (GetMateriel == null)
+            {
+                return;
+            }
             // 创建一个PrintDocument对象
             PrintDocument pd = new PrintDocument();
 
             // 设置PrintPage事件的处理程序
-            pd.PrintPage += new PrintPageEventHandler(PrintPage);
+            pd.PrintPage += (sender, e) => PrintPage(sender, e, GetMateriel);
 
             // 开始打印
             pd.Print();
         }
         /// <summary>
-        /// GetTasks is called again here, so the label can show a different task from the one Main
-        /// fetched. A null result throws when SourceAddress is read.
+        /// Draws the label of the task that Main fetched.
         /// </summary>
-        private void PrintPage(object sender, PrintPageEventArgs e)
+        private void PrintPage(object sender, PrintPageEventArgs e, DORDEBEX_Model.Models.Dt_Task GetMateriel)
         {
-            var GetMateriel = _taskService.GetTasks();
             // 打印的文本内容
            string text =
                  "放货位：" + GetMateriel.SourceAddress + Environment.NewLine +
@@ -168,7 +172,7 @@ namespace AlbeRo
                  "任务创建时间：" + GetMateriel.CreateDate;
 
             // 设置打印文本的字体
-            System.Drawing.Font printFont = new System.Drawing.Font("Arial", 12);
+            using System.Drawing.Font printFont = new System.Drawing.Font("Arial", 12);
             // 在Graphics对象上绘制文本
             e.Graphics.DrawString(text, printFont, System.Drawing.Brushes.Black, new System.Drawing.PointF(10, 10));
         }
@@ -197,7 +201,7 @@ namespace AlbeRo
                     taskPend.qty = 0;
                     taskPend.trace = "";
                     // A null SourceAddress or TargetAddress throws here, and the catch at the end
-                    // turns it into an error in content.
+                    // turns it into an error in content and the failure log.
                     taskPend.fmLoc = GetMateriel.SourceAddress.ToString();
                     taskPend.toLoc = GetMateriel.TargetAddress.ToString();
                     taskPend.udf01 = "";
@@ -235,7 +239,7 @@ namespace AlbeRo
                     string json = JsonConvert.SerializeObject(aGVTask);
                     string result = HttpHelper.Post(url, json, "application/json", dic);
                     // If the response is empty or not JSON, webResponse can be null and reading
-                    // Code throws; the catch turns that into an error in content.
+                    // Code throws; the catch turns that into an error in content and the failure log.
                     WebResponseContent webResponse = JsonConvert.DeserializeObject<WebResponseContent>(result);
 
 
@@ -261,6 +265,7 @@ namespace AlbeRo
             catch (Exception e)
             {
                 content = WebResponseContent.Instance.Error($"{e.Message}");
+                WriteLog.GetLog("无人叉车任务下发失败").Write($"失败信息{e.Message}", "无人叉车任务下发失败");
             }
         }
         /// <summary>

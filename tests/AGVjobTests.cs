@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using MQTTnet;
@@ -61,7 +62,11 @@ namespace AlbeRo.Tests
                 await subscriber.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", 1883).Build());
                 await subscriber.SubscribeAsync("/cmd/get/#");
 
+                // Clients' open connections to the broker: remote port 1883 (075B), state 01.
+                Func<int> open = () => Regex.Matches(File.ReadAllText("/proc/net/tcp") + File.ReadAllText("/proc/net/tcp6"), ":075B 01 ").Count;
+                int before = open();
                 _job.MqttExample();
+                Assert.Equal(before, open());
                 for (int i = 0; i < 50 && seen.Count < 4; i++)
                 {
                     Thread.Sleep(100);
@@ -80,6 +85,7 @@ namespace AlbeRo.Tests
         [Fact]
         public void MainPrintsTheLabelOfThePendingTask()
         {
+            _job.Main();
             _db.AddTask(1, 1, 0, "A-07-03", "B");
             string folder = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
             Directory.CreateDirectory(folder);

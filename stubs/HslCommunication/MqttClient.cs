@@ -59,6 +59,11 @@ namespace HslCommunication.MQTT
                 .WithQualityOfServiceLevel((MQTTnet.Protocol.MqttQualityOfServiceLevel)message.QualityOfServiceLevel).WithRetainFlag(message.Retain).Build()));
         }
 
+        public OperateResult ConnectClose()
+        {
+            return Run(() => _client.DisconnectAsync());
+        }
+
         private static OperateResult Run(Func<Task> call)
         {
             try
